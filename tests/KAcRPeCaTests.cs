@@ -30,15 +30,10 @@ public class KAcRPeCaTests : IDisposable
 
     public void Dispose() { host.Abort(); }
 
-    int Login(object input, out object output, out string error)
-    {
-        return client.ProgramLogin(input, out output, out error);
-    }
-
     object[] Login()
     {
         object output; string error;
-        Assert.Equal(0, Login(new object[] { "ana", "clave" }, out output, out error));
+        Assert.Equal(0, client.ProgramLogin(new object[] { "ana", "clave" }, out output, out error));
         return (object[])output;
     }
 
@@ -55,6 +50,13 @@ public class KAcRPeCaTests : IDisposable
         Assert.Equal(7, recsOut);
         Assert.Equal("", parameters);
         return Encoding.UTF8.GetString(packet);
+    }
+
+    void AssertEjecutarSQL(string statement)
+    {
+        object output; string error;
+        Assert.Equal(1, client.EjecutarSQL(new object[] { statement }, out output, out error));
+        Assert.Equal(new object[] { "[" + statement + "]", 1 }, output);
     }
 
     static string ServerOutput(Action call)
@@ -195,9 +197,7 @@ public class KAcRPeCaTests : IDisposable
     public void EjecutarSQL()
     {
         Login();
-        object output; string error;
-        Assert.Equal(1, client.EjecutarSQL(new object[] { "UPDATE T" }, out output, out error));
-        Assert.Equal(new object[] { "[UPDATE T]", 1 }, output);
+        AssertEjecutarSQL("UPDATE T");
     }
 
     [Fact]
@@ -207,9 +207,7 @@ public class KAcRPeCaTests : IDisposable
         RestartHost();
         Assert.Equal("[Empleados, SELECT 3, [a]]", GetRecords("a", "SELECT 3"));
         RestartHost();
-        object output; string error;
-        Assert.Equal(1, client.EjecutarSQL(new object[] { "UPDATE U" }, out output, out error));
-        Assert.Equal(new object[] { "[UPDATE U]", 1 }, output);
+        AssertEjecutarSQL("UPDATE U");
     }
 
     [Fact]
@@ -231,11 +229,11 @@ public class KAcRPeCaTests : IDisposable
     public void ProgramLoginErrorPaths()
     {
         object output; string error;
-        Assert.Equal(1, Login(new object[] { "ana", "" }, out output, out error));
+        Assert.Equal(1, client.ProgramLogin(new object[] { "ana", "" }, out output, out error));
         Assert.Equal("Usuario o clave vacíos", error);
-        Assert.Throws<COMException>(() => Login("ana", out output, out error));
+        Assert.Throws<COMException>(() => client.ProgramLogin("ana", out output, out error));
         host.Abort();
-        Assert.Equal(0, Login(new object[] { "ana", "clave" }, out output, out error));
+        Assert.Equal(0, client.ProgramLogin(new object[] { "ana", "clave" }, out output, out error));
         Assert.Equal(0, output);
         Assert.NotEmpty(error);
     }
@@ -245,7 +243,7 @@ public class KAcRPeCaTests : IDisposable
     {
         Login();
         object output; string error;
-        Login(new object[] { "", "clave" }, out output, out error);
+        client.ProgramLogin(new object[] { "", "clave" }, out output, out error);
         RestartHost();
         COMException refused = Assert.Throws<COMException>(() => GetRecords("a", "SELECT 4"));
         Assert.Equal("Usuario o clave vacíos", refused.Message);
