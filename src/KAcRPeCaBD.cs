@@ -76,6 +76,8 @@ namespace KAcRPeCaBD
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA; g_valueB = valueB;
+            // The channel being replaced, often faulted, is aborted so that it is released.
+            if (com != null) ((IClientChannel)com).Abort();
             com = new ServiceWrapper<IKAcRPeCaWCF>(valueA, valueB).Channel;
         }
 
