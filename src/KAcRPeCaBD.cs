@@ -114,9 +114,10 @@ namespace KAcRPeCaBD
             }
             catch (TimeoutException Ex)
             {
+                // The server may already have applied the delta, so it is not sent again. The
+                // session is rebuilt for the next call and the timeout is reported to COM.
                 InicializaServer();
-                AS_ApplyUpdates = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return AS_ApplyUpdates == null ? System.DBNull.Value : AS_ApplyUpdates;
+                throw new System.Runtime.InteropServices.COMException(Ex.GetType().FullName + Message);
             }
             catch (Exception Ex)
             {                
@@ -214,7 +215,7 @@ namespace KAcRPeCaBD
             catch (TimeoutException Ex)
             {
                 // A timeout here is reported with the idle-timeout text and is not retried, unlike
-                // AS_ApplyUpdates and AS_GetRecords.
+                // AS_GetRecords.
                 throw new System.Runtime.InteropServices.COMException(Ex.GetType().FullName + Message);
             }
             catch (Exception Ex)
@@ -573,12 +574,10 @@ namespace KAcRPeCaBD
             }
             catch (TimeoutException Ex)
             {
+                // The server may already have run the statement, so it is not sent again. The
+                // session is rebuilt for the next call and the timeout is reported to COM.
                 InicializaServer();
-                object[] pTmpDataIN = (object[])pDataIN;
-                object[] pTmpData_out;
-                int result = com.EjecutarSQL(pTmpDataIN, out pTmpData_out, out pStError);
-                pDataOUT = pTmpData_out;
-                return result;
+                throw new System.Runtime.InteropServices.COMException(Ex.GetType().FullName + "  " + Message);
             }
             catch (Exception Ex)
             {

@@ -2,10 +2,13 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using System.Text;
+using System.Threading;
 using KAcRPeCaBD;
+using KAcRPeCaBD.ServiceReference;
 using Xunit;
 
 /// <summary>
@@ -206,8 +209,44 @@ public class KAcRPeCaTests : IDisposable
         Login();
         RestartHost();
         Assert.Equal("[Empleados, SELECT 3, [a]]", GetRecords("a", "SELECT 3"));
-        RestartHost();
-        AssertEjecutarSQL("UPDATE U");
+    }
+
+    /// <summary>The stand-in, with writes that take longer than the client waits.</summary>
+    class SlowAppServer : AppServer.AppServer, IKAcRPeCaWCF
+    {
+        public static int runs;
+
+        static void Run() { Interlocked.Increment(ref runs); Thread.Sleep(1000); }
+
+        public new object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
+        {
+            Run(); ErrorCount = 0; return null;
+        }
+
+        public new int EjecutarSQL(object[] pDataIN, out object[] pDataOUT, out string pStError)
+        {
+            Run(); pDataOUT = pDataIN; pStError = ""; return 1;
+        }
+    }
+
+    [Fact]
+    public void TimedOutWritesAreNotSentAgain()
+    {
+        host.Abort();
+        host = new ServiceHost(typeof(SlowAppServer));
+        host.AddServiceEndpoint(typeof(IKAcRPeCaWCF), new NetTcpBinding(SecurityMode.None), "net.tcp://localhost:" + port + "/IKAcRPeCaWCF");
+        host.Open();
+        client.Set_Appserver("localhost", port.ToString());
+        Login();
+        Action shortTimeout = () => ((IContextChannel)typeof(KAcRPeCa).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(client)).OperationTimeout = TimeSpan.FromMilliseconds(500);
+        object output; string error; int errors; object owner = null;
+        shortTimeout();
+        Assert.Throws<COMException>(() => client.EjecutarSQL(new object[] { "UPDATE T" }, out output, out error));
+        shortTimeout();
+        Assert.Throws<COMException>(() => client.AS_ApplyUpdates("Empleados", "delta", 0, out errors, ref owner));
+        Assert.Equal(2, SlowAppServer.runs);
+        // The session is rebuilt after the timeout, so the next statement runs.
+        Assert.Equal(1, client.EjecutarSQL(new object[] { "UPDATE T" }, out output, out error));
     }
 
     [Fact]
