@@ -233,9 +233,7 @@ public class KAcRPeCaTests : IDisposable
     public void TimedOutWritesAreNotSentAgain()
     {
         host.Abort();
-        host = new ServiceHost(typeof(SlowAppServer));
-        host.AddServiceEndpoint(typeof(IKAcRPeCaWCF), new NetTcpBinding(SecurityMode.None), "net.tcp://localhost:" + port + "/IKAcRPeCaWCF");
-        host.Open();
+        host = AppServer.AppServer.Start(port, typeof(SlowAppServer));
         client.Set_Appserver("localhost", port.ToString());
         Login();
         Action shortTimeout = () => ((IContextChannel)typeof(KAcRPeCa).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(client)).OperationTimeout = TimeSpan.FromMilliseconds(500);

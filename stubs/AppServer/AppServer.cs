@@ -20,9 +20,9 @@ namespace AppServer
         object[] empresa;
         readonly List<string> providers = new List<string>();
 
-        public static ServiceHost Start(int port)
+        public static ServiceHost Start(int port, Type service = null)
         {
-            ServiceHost host = new ServiceHost(typeof(AppServer));
+            ServiceHost host = new ServiceHost(service ?? typeof(AppServer));
             host.AddServiceEndpoint(typeof(IKAcRPeCaWCF), new NetTcpBinding(SecurityMode.None), "net.tcp://localhost:" + port + "/IKAcRPeCaWCF");
             host.Open();
             return host;
