@@ -199,8 +199,7 @@ namespace KAcRPeCaBD
             
             try
             {
-                object strline = com.AS_DataRequest(ProviderName, parametros);                
-                return strline;
+                return com.AS_DataRequest(ProviderName, parametros);
             }
             catch (FaultException Ex)
             {
@@ -209,8 +208,7 @@ namespace KAcRPeCaBD
             catch (CommunicationException Ex)
             {
                 InicializaServer();
-                object strline = com.AS_DataRequest(ProviderName, parametros);
-                return strline;
+                return com.AS_DataRequest(ProviderName, parametros);
             }
             catch (TimeoutException Ex)
             {
@@ -228,8 +226,7 @@ namespace KAcRPeCaBD
         {
             try
             {
-                object result = com.AS_GetProviderNames();
-                return result;
+                return com.AS_GetProviderNames();
             }
             catch (FaultException Ex)
             {
@@ -238,8 +235,7 @@ namespace KAcRPeCaBD
             catch (CommunicationException Ex)
             {
                 InicializaServer();
-                object result = com.AS_GetProviderNames();
-                return result;
+                return com.AS_GetProviderNames();
             }
             catch (TimeoutException Ex)
             {
@@ -255,8 +251,7 @@ namespace KAcRPeCaBD
         {
             try
             {
-                object result = com.AS_GetParams(ProviderName, ref OwnerData);                
-                return result;
+                return com.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (FaultException Ex)
             {
@@ -265,8 +260,7 @@ namespace KAcRPeCaBD
             catch (CommunicationException Ex)
             {
                 InicializaServer();
-                object result = com.AS_GetParams(ProviderName, ref OwnerData);
-                return result;
+                return com.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (TimeoutException Ex)
             {
@@ -282,8 +276,7 @@ namespace KAcRPeCaBD
         {
             try
             {
-                object result = com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);                
-                return result;
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (FaultException Ex)
             {
@@ -292,8 +285,7 @@ namespace KAcRPeCaBD
             catch (CommunicationException Ex)
             {
                 InicializaServer();
-                object result = com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
-                return result;
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (TimeoutException Ex)
             {
@@ -347,9 +339,8 @@ namespace KAcRPeCaBD
 
                 // p_data_in must be an object array. Any other type fails the cast and is reported
                 // through the general catch.
-                object[] m_val_data_int = (object[])p_data_in;
                 object[] pTmpData_out;
-                int result = com.ProgramLogin(m_val_data_int, out pTmpData_out, out p_txtError);
+                int result = com.ProgramLogin((object[])p_data_in, out pTmpData_out, out p_txtError);
                 p_data_out = pTmpData_out;
                 return result;
             }
@@ -422,8 +413,7 @@ namespace KAcRPeCaBD
         {
             try
             {
-                DateTime DTResult = com.BuscarFechaServidor();
-                return DTResult;
+                return com.BuscarFechaServidor();
             }
             catch (FaultException Ex)
             {
@@ -473,9 +463,8 @@ namespace KAcRPeCaBD
         {
             try
             {
-                object[] pTmpArrPrograma = (object[])pArrPrograma;
                 object[] pTmpData_out;
-                com.BuscarPathProgramaArreglo(pTmpArrPrograma, pStParams, pStTipUsua, pStCodUsua, out pTmpData_out);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out pTmpData_out);
                 pDataOUT = pTmpData_out;
             }
             catch (FaultException Ex)
@@ -500,9 +489,7 @@ namespace KAcRPeCaBD
         {
             try
             {
-                object[] pTmpDataIN = (object[])pDataIN;
-                int result = com.GenerarRMT(pTmpDataIN);
-                return result;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException Ex)
             {
@@ -526,8 +513,7 @@ namespace KAcRPeCaBD
         {
             try
             {
-                object[] pTmpDataIN = (object[])pDataIN;                
-                com.AsignaEmpresa(pTmpDataIN);                
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException Ex)
             {
@@ -551,9 +537,8 @@ namespace KAcRPeCaBD
         {
             try
             {
-                object[] pTmpDataIN = (object[])pDataIN;
                 object[] pTmpData_out;
-                int result = com.EjecutarSQL(pTmpDataIN, out pTmpData_out, out pStError);
+                int result = com.EjecutarSQL((object[])pDataIN, out pTmpData_out, out pStError);
                 pDataOUT = pTmpData_out;
                 return result;
             }
@@ -566,9 +551,8 @@ namespace KAcRPeCaBD
                 // This reconnects and logs in again before running the statement a second time.
                 // The statement may already have run on the server before the connection dropped.
                 InicializaServer();
-                object[] pTmpDataIN = (object[])pDataIN;
                 object[] pTmpData_out;
-                int result = com.EjecutarSQL(pTmpDataIN, out pTmpData_out, out pStError);
+                int result = com.EjecutarSQL((object[])pDataIN, out pTmpData_out, out pStError);
                 pDataOUT = pTmpData_out;
                 return result;
             }
