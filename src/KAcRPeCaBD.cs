@@ -89,15 +89,15 @@ namespace KAcRPeCaBD
         //Métodos de Client                    
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
-            object AS_ApplyUpdates = null;
+            object result = null;
             // FaultException derives from CommunicationException, so its catch must stay first.
             // Otherwise service faults would trigger a reconnect and a second call.
             try
             {                
-                AS_ApplyUpdates = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);               
+                result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);               
                 // A null result is returned as DBNull so that the COM caller receives a Null
                 // variant rather than an empty object.
-                return AS_ApplyUpdates == null ? System.DBNull.Value : AS_ApplyUpdates;
+                return result == null ? System.DBNull.Value : result;
             }
             catch (FaultException Ex)
             {
@@ -109,8 +109,8 @@ namespace KAcRPeCaBD
                 // exception from the second call is not caught here and leaves the method as
                 // thrown.
                 InicializaServer();
-                AS_ApplyUpdates = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return AS_ApplyUpdates == null ? System.DBNull.Value : AS_ApplyUpdates;
+                result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                return result == null ? System.DBNull.Value : result;
             }
             catch (TimeoutException Ex)
             {
@@ -145,14 +145,14 @@ namespace KAcRPeCaBD
                 parametros[0] = Params;
             }
                         
-            object strline = null;
+            object result = null;
             try
             {
-                strline = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parametros, ref OwnerData);
+                result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parametros, ref OwnerData);
                 // Params is always handed back as an empty string. Parameter values the service
                 // returns through the ref array do not reach the caller.
                 Params = "";
-                return strline;
+                return result;
             }
             catch (FaultException Ex)
             {
@@ -161,16 +161,16 @@ namespace KAcRPeCaBD
             catch (CommunicationException Ex)
             {
                 InicializaServer();
-                strline = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parametros, ref OwnerData);                
+                result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parametros, ref OwnerData);                
                 Params = "";
-                return strline;
+                return result;
             }
             catch (TimeoutException Ex)
             {
                 InicializaServer();
-                strline = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parametros, ref OwnerData);                
+                result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parametros, ref OwnerData);                
                 Params = "";
-                return strline;
+                return result;
             }
             catch (Exception Ex)
             {                
