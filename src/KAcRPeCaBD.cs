@@ -51,7 +51,7 @@ namespace KAcRPeCaBD
         /// These fields keep the last endpoint values and login input so that InicializaServer can
         /// rebuild the session without the caller's help.
         /// </summary>
-        private object g_data_in = null; private object g_data_out; private string g_Txterror; private string g_valueA; private string g_valueB;
+        private object g_data_in = null; private object g_data_out; private string g_Txterror; private string g_host; private string g_port;
         public KAcRPeCa() { }
 
         /// <summary>
@@ -60,7 +60,7 @@ namespace KAcRPeCaBD
         private void InicializaServer()
         {
             //Volver a asignar los datos del Appserver                   
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             //Volver a hacer el login con los datos de entrada
             int State = ProgramLogin(this.g_data_in, out g_data_out, out g_Txterror);
             // ProgramLogin returns 1 as its failure code, so the stored error text is raised to
@@ -75,7 +75,7 @@ namespace KAcRPeCaBD
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
-            g_valueA = valueA; g_valueB = valueB;
+            g_host = valueA; g_port = valueB;
             // The channel being replaced, often faulted, is aborted so that it is released.
             if (com != null) ((IClientChannel)com).Abort();
             com = new ServiceWrapper<IKAcRPeCaWCF>(valueA, valueB).Channel;
