@@ -133,7 +133,7 @@ namespace KAcRPeCaBD
             if (Params is DBNull) { Params = ""; }
 
             object[] parametros;
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
             {
                 parametros = (object[])Params;
             }
