@@ -40,10 +40,10 @@ public class KAcRPeCaTests : IDisposable
         return (object[])output;
     }
 
-    void RestartHost()
+    void RestartHost(Type service = null)
     {
         host.Abort();
-        host = AppServer.AppServer.Start(port);
+        host = AppServer.AppServer.Start(port, service);
     }
 
     string GetRecords(object parameters, string commandText)
@@ -232,8 +232,7 @@ public class KAcRPeCaTests : IDisposable
     [Fact]
     public void TimedOutWritesAreNotSentAgain()
     {
-        host.Abort();
-        host = AppServer.AppServer.Start(port, typeof(SlowAppServer));
+        RestartHost(typeof(SlowAppServer));
         client.Set_Appserver("localhost", port.ToString());
         Login();
         Action shortTimeout = () => ((IContextChannel)typeof(KAcRPeCa).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(client)).OperationTimeout = TimeSpan.FromMilliseconds(500);
